@@ -3,9 +3,24 @@ using System.Collections.Generic;
 using System.IO;
 using CircuitSimulator.Components;
 using CircuitSimulator.DigComponents;
+using System.Windows.Forms;
 
 namespace CircuitSimulator
 {
+    // This is a delegate function definition. All event callbacks have to be of this type
+    internal delegate SimResult EventCallBack(double time);
+
+    /// <summary>
+    /// STORESAMPLE logs a row once reporting is on, FINISHED ends the current slice, and CONTINUE
+    /// does neither.
+    /// </summary>
+    internal enum SimResult
+    {
+        STORESAMPLE,
+        FINISHED,
+        CONTINUE
+    }
+
     /// <summary>
     /// Nodal solver. Matrix is Nodes x (Nodes+1), with the right-hand side in the last column; node
     /// 0 is ground and is never solved.
