@@ -68,7 +68,7 @@ namespace CircuitSimulator
             
             System.DateTime now = System.DateTime.Now;
 
-            sw.WriteLine("Date: " + now.ToString("dd-MMM-yyyy hh:mm:ss"));
+            sw.WriteLine("Date: " + now.ToString("dd-MMM-yyyy HH:mm:ss"));
 
             sw.Write("Time:ms");
             Components.logTitle(sw);

@@ -198,8 +198,8 @@ namespace CircuitSimulator.DigComponents {
             }
             else if (s.LowFetEn)
             {
-                // Sets the off bit of phases 0 to 2 and clears every on bit.
-                PolCir.PWM = 0b010101;
+                // Sets the off bit of every phase and clears every on bit.
+                PolCir.PWM = 0b01010101;
             }
             else
             {

@@ -1,4 +1,6 @@
 using System;
+using System.Reflection;
+using CircuitSimulator.Components;
 using CircuitSimulator.DigComponents;
 using P1_Devices;
 using Xunit;
@@ -157,14 +159,60 @@ namespace CircuitSimulator.Tests
             Assert.Equal(252, s.VoSet);
             Assert.True(s.VoStable);
 
+            // The ramp down starts DOF + VOS/SRF = 1.3 ms after the disable, one step every 10 us
             s.VoSetEn = false;
-            for (int t = 701; t <= 1100; t++)
+            for (int t = 701; t <= 2400; t++)
             {
                 s.Time = t;
                 VoSet.Calculate(ref s);
+                if (t == 1990)
+                    Assert.Equal(252, s.VoSet);
             }
             // Ramped down to 0; below 8 the low bits stay as they were
             Assert.Equal(0, s.VoSet >> 3);
+        }
+
+        [Fact]
+        public void VoSetFollowsOnlyAnEnableThatOutlastsItsDelay()
+        {
+            C002.VoSet Gen1 = new C002.VoSet(TestData.Device(40));
+            C002Signals s1 = new C002Signals();
+            Gen1.Reset(ref s1);
+            C003.VoSet Gen3 = new C003.VoSet(TestData.Device(32));
+            C003Signals s3 = new C003Signals();
+            Gen3.Reset(ref s3);
+            for (int t = 1; t <= 2500; t++)
+            {
+                // An enable pulse shorter than DON, then an enable from 200 us that drops at
+                // 600 us and returns before the turn-off time of 1.9 ms
+                s1.VoSetEn = s3.VoSetEn = t < 50 || t >= 200 && (t < 600 || t >= 700);
+                s1.Time = s3.Time = t;
+                Gen1.Calculate(ref s1);
+                Gen3.Calculate(ref s3);
+                if (t == 150)
+                {
+                    Assert.Equal(0, s1.VoSet);
+                    Assert.Equal(0, s3.VoSet);
+                }
+            }
+            Assert.Equal(1.2, s1.VoSet, 6);
+            Assert.Equal(240, s3.VoSet);
+        }
+
+        [Fact]
+        public void LowFetPatternTurnsOnTheLowSideOfAllFourPhases()
+        {
+            Simulator Sim = new Simulator { Circuit = new PolCircuit(TestData.Device(64)) };
+            Sim.Circuit.initCircuit();
+            C003CA Ctrl = (C003CA)Sim.Circuit.DigComponents[0];
+            // Low FETs enabled while not running, as after an error
+            FieldInfo Field = typeof(C003CA).GetField("s", BindingFlags.NonPublic | BindingFlags.Instance);
+            C003Signals s = (C003Signals)Field.GetValue(Ctrl);
+            s.LowFetEn = true;
+            Field.SetValue(Ctrl, s);
+            Ctrl.cbD0Clock(0);
+            // Every half-bridge in state 1, low side on
+            Assert.Equal(0b01010101, ((PolSubCircuit)Sim.Circuit.Components["POL64"]).PWM);
         }
 
         [Fact]

@@ -41,8 +41,21 @@ namespace CircuitSimulator.Tests
             Assert.InRange(Csv.At(2.45, "A:C2:Voltage"), 1.117, 1.163);
             Assert.InRange(Csv.At(2.95, "A:C2:Voltage"), 1.176, 1.224);
             Assert.True(PG(Csv, 2.95, 48) && PG(Csv, 2.95, 49));
-            Assert.InRange(Csv.At(4.6, "A:C2:Voltage"), -0.1, 0.1);
-            Assert.False(PG(Csv, 4.6, 48) || PG(Csv, 4.6, 49));
+            // The ramp down starts DOF + VOS/SRF = 1.3 ms after the disable at 4 ms
+            Assert.InRange(Csv.At(5.2, "A:C2:Voltage"), 1.176, 1.224);
+            Assert.InRange(Csv.At(6.9, "A:C2:Voltage"), -0.1, 0.1);
+            Assert.False(PG(Csv, 6.9, 48) || PG(Csv, 6.9, 49));
+        }
+
+        [Fact]
+        public void Generation1RailRampsDownAtTheFallRate()
+        {
+            Csv Csv = TestData.Simulate(new PolCircuit(TestData.Device(56)));
+
+            // From 1.2 V at 5.3 ms, SRF 1 V/ms
+            Assert.InRange(Csv.At(5.2, "A:C2:Voltage"), 1.176, 1.224);
+            Assert.InRange(Csv.At(5.9, "A:C2:Voltage"), 0.5, 0.9);
+            Assert.InRange(Csv.At(6.9, "A:C2:Voltage"), -0.1, 0.1);
         }
 
         [Fact]

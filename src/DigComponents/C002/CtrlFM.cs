@@ -50,11 +50,13 @@ namespace CircuitSimulator.DigComponents.C002 {
             if (s.VoSetEn && !(VoSetEn_old)) {
                 // Ton = time(Enable)+dOn
                 TimeOn = s.Time + 1000.0 * Device.getDON();
+                TimeOff = LargeNumber;
             }
             //if disable is asserted, figure out what to do next
             if (!s.VoSetEn && VoSetEn_old) {
                 // Toff = time(disable)+dOff+Vos/SRf
                 TimeOff = s.Time + 1000.0 * (Device.getDOF() + Device.getVOS() / Device.getSRF());
+                TimeOn = LargeNumber;
             }
             // For FastOff
             if (s.FastOff) {
@@ -119,7 +121,7 @@ namespace CircuitSimulator.DigComponents.C002 {
                         if ((iVoSet > 0) &&
                                 (EnDel || (!s.FastOff && Device.getSRC()))) {
                             iVoSet--;
-                            srcnt = (int)(-12.5 / Device.getkFB() / Device.getSRF()
+                            srcnt = (int)(12.5 / Device.getkFB() / Device.getSRF()
                                 / VoSetCycle) - 1;
                             s.VoFall = true;
                             s.VoSetRun = true;

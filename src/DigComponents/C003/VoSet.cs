@@ -45,10 +45,14 @@ namespace CircuitSimulator.DigComponents.C003 {
             int srinc = 0;
 
             // Evaluate TimeOn and TimeOff	 	
-            if(s.VoSetEn && !VoSetEn_old)
+            if(s.VoSetEn && !VoSetEn_old) {
                 TimeOn = s.Time + 1000.0 * Device.getDON();
-            if(!s.VoSetEn && VoSetEn_old)
+                TimeOff = LargeNumber;
+            }
+            if(!s.VoSetEn && VoSetEn_old) {
                 TimeOff = s.Time + 1000.0 * (Device.getDOF() + Device.getVOS() / Device.getSRF() );
+                TimeOn = LargeNumber;
+            }
             // Puts TimeOff in the past so EnDel drops within this call.
             if(s.FastOff)
                 TimeOff = s.Time - 0.1;
@@ -109,7 +113,7 @@ namespace CircuitSimulator.DigComponents.C003 {
                     srcnt = (int)(10.0 / Device.getSRR() - 0.5);
                 // Trigger srcnt going down
                 } else if (srinc < 0 && srcnt == 0) {
-                    srcnt = (int)(-10.0 / Device.getSRF() - 0.5);
+                    srcnt = (int)(10.0 / Device.getSRF() - 0.5);
                 } else if (srinc != 0) {
                     srcnt--;
                 } else {
