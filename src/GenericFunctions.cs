@@ -2,7 +2,8 @@ using System;
 using System.Reflection;
 
 namespace CircuitSimulator {
-	public static class GenericFunctions {		public static string getVersion() {
+	public static class GenericFunctions {
+		public static string getVersion() {
 			Assembly Asmbly = Assembly.GetExecutingAssembly();
 			AssemblyName Asmblyname = Asmbly.GetName();
 			Version Vers = Asmblyname.Version;

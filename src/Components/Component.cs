@@ -67,7 +67,8 @@ namespace CircuitSimulator.Components {
         }
         //Updates dynamic node numbering
         public virtual void updateNodes() {
-        }        // Updates the Matrix equation of the modified nodal analysis.
+        }
+        // Updates the Matrix equation of the modified nodal analysis.
         public virtual void updateMatrix() {
             Circuit.Matrix[From, From] += G;
             Circuit.Matrix[To, To] += G;

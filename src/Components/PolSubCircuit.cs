@@ -6,7 +6,8 @@ namespace CircuitSimulator.Components {
     /// </summary>
     public class PolSubCircuit : SubCircuit {
         protected CircuitSimulator.DigComponents.DigController DigCtrl;
-        protected PolDevice Pol;        protected double _VOP;
+        protected PolDevice Pol;
+        protected double _VOP;
         protected double _IOP;
         public PolDevice Device {
             get {

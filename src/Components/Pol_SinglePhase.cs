@@ -31,7 +31,8 @@ namespace CircuitSimulator.Components {
             Components.Add(new Inductor(Circuit, "Lo0", -1, From, false, true, Pol.getRLo0(), Pol.getLo0()));
 
             //Define DigCtrl
-            switch (Pol.Generation) {                case 1: {
+            switch (Pol.Generation) {
+                case 1: {
                         // Generation 1 gets the C002DA controller; every other value gets C003CA.
                         DigCtrl = new CircuitSimulator.DigComponents.C002DA("DPWM", this);
                         break;

@@ -26,7 +26,8 @@ namespace CircuitSimulator.DigComponents.C002 {
         private bool VoSetEn_old;
         internal VoSet(PolDevice Device) {
             this.Device = Device;
-        }        internal void Reset(ref C002Signals s) {
+        }
+        internal void Reset(ref C002Signals s) {
             iVoSet = 0;
             TimeOn = LargeNumber;
             TimeOff = LargeNumber;
@@ -109,7 +110,8 @@ namespace CircuitSimulator.DigComponents.C002 {
                         s.VoSetRun = true;
                         s.VoFall = false;
                     }
-                }                // Ramp down
+                }
+                // Ramp down
                 else if ((iVoSet > (int)(80 * Device.getkFB() * (Vos))) || !EnDel) {
                     if (srcnt > 0)
                     {
@@ -194,7 +196,8 @@ namespace CircuitSimulator.DigComponents.C002 {
         private uint Counter;
         private bool CounterEn;
         private bool CounterElapsed;
-        private double LocalTime;        private Deglitcher trk_Deglitcher, pgl_Deglitcher, pgh_Deglitcher, uvp_Deglitcher, ovp_Deglitcher, ok__Deglitcher;
+        private double LocalTime;
+        private Deglitcher trk_Deglitcher, pgl_Deglitcher, pgh_Deglitcher, uvp_Deglitcher, ovp_Deglitcher, ok__Deglitcher;
         internal FaultMgmt(PolDevice Device) {
             this.Device = Device;
             trk_Deglitcher = new Deglitcher();
