@@ -220,18 +220,18 @@ namespace CircuitSimulator.DigComponents
         internal override bool getRRUN()
         {
             // RUN is bit 1 of RegRUN; EN is bit 0.
-            return ((s.RegRUN & 2) != 0);
+            return ((s.RegRUN & C002.FaultMgmt.RRUN) != 0);
         }
         internal override void setEN(bool state)
         {
             if(state)
             {
-                s.RegRUN |= 1;
+                s.RegRUN |= C002.FaultMgmt.REN;
             }
             else
             {
                 // Clears only EN; RUN is left to the control blocks.
-                s.RegRUN &= 0xFFFFFFFE;
+                s.RegRUN &= ~C002.FaultMgmt.REN;
             }
         }
         internal override void setMAR(int state)

@@ -33,7 +33,7 @@ namespace CircuitSimulator.DigComponents.C002
             E1 = E0;
             E2 = E1;
             E3 = E2;
-            if ((s.RegRUN & 2) != 0)
+            if ((s.RegRUN & FaultMgmt.RRUN) != 0)
             {
                 // Preloads U0 from the present duty when running, clamped to 0..DCL*phases and
                 // then scaled and rounded.
@@ -58,23 +58,22 @@ namespace CircuitSimulator.DigComponents.C002
             // Start and stop condition
             if (s.VoSetRun)
             {
-                // Bit 1 of RegRUN is set only by a positive ErD and then held while VoSetRun. The
-                // mask 0xFFFFFFFD clears it.
-                if ((s.ErD > 0) || ((s.RegRUN & 2) != 0))
+                // Bit 1 of RegRUN is set only by a positive ErD and then held while VoSetRun.
+                if ((s.ErD > 0) || ((s.RegRUN & FaultMgmt.RRUN) != 0))
                 {
-                    s.RegRUN |= 2;
+                    s.RegRUN |= FaultMgmt.RRUN;
                 }
                 else
                 {
-                    s.RegRUN &= 0xFFFFFFFD;
+                    s.RegRUN &= ~FaultMgmt.RRUN;
                 }
             }
             else
             {
-                s.RegRUN &= 0xFFFFFFFD;
+                s.RegRUN &= ~FaultMgmt.RRUN;
             }
 
-            if ((s.RegRUN & 2) != 0)
+            if ((s.RegRUN & FaultMgmt.RRUN) != 0)
             {
                 // Calculate Filter
                 E3 = E2;

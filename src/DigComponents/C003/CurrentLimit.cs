@@ -72,9 +72,9 @@ namespace CircuitSimulator.DigComponents.C003
 												
         		// Bit 7 of RegRUN flags over-limit.
         		if((iom + IOffset) > CSvol)
-        			s.RegRUN |= 0x80;
+        			s.RegRUN |= FaultMgmt.RCL;
                 else
-    				s.RegRUN &= 0xFFFFFF7F;
+    				s.RegRUN &= ~FaultMgmt.RCL;
 
 				s.dcs_dt = (icnt != 0) ? cntchg : 0;
 			

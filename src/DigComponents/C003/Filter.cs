@@ -43,7 +43,7 @@ namespace CircuitSimulator.DigComponents.C003
 			e1 = e0;
 			s.ErrSat = (e0 == 31);
 
-			if((s.RegRUN & 2) !=  0)
+			if((s.RegRUN & FaultMgmt.RRUN) !=  0)
 			{
 				// When already running, the integrator is preset to the clamped duty at 16x scale;
 				// for example, Duty 0.5 with kPWM 256 gives yi0 = 2048.
@@ -82,18 +82,18 @@ namespace CircuitSimulator.DigComponents.C003
 			if(ivoset > 0)
 			{
 				// Once started, we stay started until positive error does not exist
-				if((s.ErD > 0) || (0 != (s.RegRUN & 0x02)))
-					s.RegRUN |= 0x02;
+				if((s.ErD > 0) || (0 != (s.RegRUN & FaultMgmt.RRUN)))
+					s.RegRUN |= FaultMgmt.RRUN;
 				else
-					s.RegRUN &= 0xFFFFFFFD;
+					s.RegRUN &= ~FaultMgmt.RRUN;
 			}
 			else
-				s.RegRUN &= 0xFFFFFFFD;
+				s.RegRUN &= ~FaultMgmt.RRUN;
 
 			// Perform Filter Calculations
 			// These calculations use slightl modified equations based on a close observation
 			// of the final register improvments.
-			if((s.RegRUN & 2) != 0)
+			if((s.RegRUN & FaultMgmt.RRUN) != 0)
 			{
 				// Note that some corrections are made in the intregrator terms, based on observation.
 				d1 = d0;

@@ -149,7 +149,7 @@ namespace CircuitSimulator.DigComponents.C003 {
                 if (s.FastOff)
                     s.VoSet = 0;
 
-                LocalTime++;
+                LocalTime += VoSetCycle;
             }
 
             // Output is calculated.
