@@ -53,7 +53,7 @@ namespace CircuitSimulator
         internal virtual void logResultLine(System.IO.StreamWriter sw)
         {        
             // Log Time in ms                    
-            sw.Write(((double)(0.001*time)).ToString(System.Globalization.CultureInfo.InvariantCulture));
+            sw.Write((0.001*time).ToString(System.Globalization.CultureInfo.InvariantCulture));
 
             // Log each Component's results
             Components.logResults(sw);
@@ -78,8 +78,7 @@ namespace CircuitSimulator
 
         internal virtual String[] getAllLogTitles()
         {
-            String Titles = "";
-            Titles = "Time" ;
+            String Titles = "Time";
             Titles += Components.logLabel("");
 
             // Labels start with ", ", so every title after "Time" keeps a leading space.

@@ -41,7 +41,7 @@ namespace CircuitSimulator
             if (SimQueue.Count > 0)
                 return SimQueue[0].time;
             else
-                return (double) 0.0;
+                return 0.0;
         }
         
         internal SimResult execNextEvent()

@@ -83,7 +83,7 @@ namespace CircuitSimulator
                 {
                     // The stop event falls at progress% of StopTime, so progress 30 with StopTime
                     // 2e-3 gives 6e-4. Any callback returning FINISHED also ends the slice.
-                    Queue.addEvent(((double)progress) * 0.01 * Circuit.StopTime, new EventCallBack(this.cbSimStop));
+                    Queue.addEvent(progress * 0.01 * Circuit.StopTime, new EventCallBack(this.cbSimStop));
                     while (SimResult != SimResult.FINISHED)
                     {
                         // The circuit is advanced up to the next event's time before that event

@@ -144,7 +144,7 @@ namespace CircuitSimulator.DigComponents.C002
                 Phase = 0;
                 PWM = 0;
             }
-            s.Duty = (double)PWM / 256.0;
+            s.Duty = PWM / 256.0;
         }
     }
 }

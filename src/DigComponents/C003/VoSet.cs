@@ -25,7 +25,6 @@ namespace CircuitSimulator.DigComponents.C003 {
 
         internal void Reset(ref C003Signals s)
         {
-            s.VoSet = 0;
             TimeOn = LargeNumber;
             TimeOff = LargeNumber;
             LocalTime = 0.0;
