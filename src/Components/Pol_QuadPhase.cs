@@ -56,7 +56,7 @@ namespace CircuitSimulator.Components
 
         public override void takeD0Sample()
         {
-            // Switch Node
+            // Feedback is taken from this converter's output node or from node 1.
             if (Device.getFBselect())
             {
                 _VOP = Circuit.Voltages[From];
