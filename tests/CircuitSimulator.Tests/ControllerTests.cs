@@ -121,7 +121,7 @@ namespace CircuitSimulator.Tests
                 Assert.True(s.Duty >= 0);
             }
             Assert.Equal(0, s.Duty);
-            Assert.Equal(2, (int)(s.RegRUN & 2));
+            Assert.Equal(C003.FaultMgmt.RRUN, s.RegRUN & C003.FaultMgmt.RRUN);
         }
 
         [Fact]
